@@ -1,0 +1,9 @@
+public enum AiState 
+{ 
+    LetAiDecide,
+    Hunt, 
+    Strafe,
+    Idle, 
+    Wander, 
+    Attack 
+}

@@ -1,0 +1,7 @@
+public enum EnemyAttackState 
+{
+    None,
+    Telegraphing,
+    Attacking,
+    Recovering,
+}

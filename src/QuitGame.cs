@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class QuitGame : MonoBehaviour
+{
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape))
+            Application.Quit();
+    }
+}
