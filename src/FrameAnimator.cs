@@ -30,3 +30,46 @@ public class FrameAnimation
         this.resolutionAnimation = resolutionAnimation;
     }
 }
+
+public class FrameAnimator : MonoBehaviour
+{
+    public SpriteRenderer spriteRenderer;
+    public FrameAnimation[] animations;
+
+    FrameAnimation currentAnimation;
+    int frameIndex;
+    float frameTime;
+
+    public void SetAnimationState(string name, bool restart = false)
+    {
+        if (currentAnimation != null && currentAnimation.name == name && !restart)
+            return;
+
+        currentAnimation = Array.Find(animations, a => a.name == name);
+        frameIndex = 0;
+        frameTime = 0;
+        spriteRenderer.sprite = currentAnimation.frames[0].sprite;
+    }
+
+    void Update()
+    {
+        if (currentAnimation == null)
+            return;
+
+        frameTime += Time.deltaTime;
+        if (frameTime < currentAnimation.frames[frameIndex].duration)
+            return;
+
+        frameTime = 0;
+        if (frameIndex < currentAnimation.frames.Length - 1)
+            frameIndex++;
+        else if (currentAnimation.loop)
+            frameIndex = 0;
+        else if (!string.IsNullOrEmpty(currentAnimation.resolutionAnimation))
+        {
+            SetAnimationState(currentAnimation.resolutionAnimation);
+            return;
+        }
+        spriteRenderer.sprite = currentAnimation.frames[frameIndex].sprite;
+    }
+}
