@@ -67,10 +67,8 @@ public class GameManager : MonoBehaviour
     // Called by the player at every load of the game scene
     public void InitializeGame()
     {
-        Transform roomParent = FindObjectOfType<Room>().transform.parent;
-        rooms = new Room[roomParent.childCount];
-        foreach (Transform room in roomParent)
-            rooms[room.GetSiblingIndex()] = room.GetComponent<Room>();
+        // The rooms are the children of one parent, in order
+        rooms = FindObjectOfType<Room>().transform.parent.GetComponentsInChildren<Room>();
 
         if (!ambience.isPlaying)
             ambience.Play();
