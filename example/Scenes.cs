@@ -49,7 +49,7 @@ public static class Scenes
     {
         var gameManager = Make("GameManager").AddComponent<GameManager>();
         gameManager.healthPerDifficulty = new[] { 5, 3, 1 };
-        gameManager.mouseSensitivity = 60;
+        gameManager.mouseSensitivity = 1;
         Transform canvas = Make("Canvas", gameManager.transform, 960, 540, typeof(RectTransform)).transform;
         gameManager.fadeImage = Make("Fade", canvas, 0, 0, typeof(RectTransform)).AddComponent<Image>();
         gameManager.enemiesRemainingText = Make("Enemies remaining", canvas, 0, 480, typeof(RectTransform)).AddComponent<Text>();

@@ -99,22 +99,19 @@ public class AiMovement: MonoBehaviour
 
         foreach (var dangerTarget in TargetDesirability.dangerTargets)
         {
-            if((dangerTarget.transform.position - transform.position).sqrMagnitude < 25 * 25)
+            if(dangerTarget.isActiveAndEnabled && (dangerTarget.transform.position - transform.position).sqrMagnitude < 25 * 25)
                 _personalDanger.Add(dangerTarget);
         }
         foreach (var interestTarget in TargetDesirability.interestTargets)
         {
-            if((interestTarget.transform.position - transform.position).sqrMagnitude < 25 * 25)
+            if(interestTarget.isActiveAndEnabled && (interestTarget.transform.position - transform.position).sqrMagnitude < 25 * 25)
                 _personalInterest.Add(interestTarget);
         }
     }
 
     public Vector2 GetAiMovement(Vector2 basePosition, bool wander)
     {
-        if (_personalDanger.Count == 0)
-        {
-            HastyOptimization();
-        }
+        HastyOptimization();
         
         _maxDirectionShift = 1;
 
@@ -274,13 +271,13 @@ public class AiMovement: MonoBehaviour
         // Handles jitteriness
         if(Time.time > _timeUntilNextDirChange)
         {
-            var dirChange = chosenDirection - _lastDirection;
+            var dirChange = ClampIndex(chosenDirection - _lastDirection, directionsConsidered / 2) - directionsConsidered / 2;
             if(Mathf.Abs(dirChange) > _maxDirectionShift)
             {
                 // Instead of directly snapping to new angle value, ai turns gradually.
                 chosenDirection = ClampIndex(_lastDirection, (int)Mathf.Sign(dirChange));
-                _lastDirection = chosenDirection;
             }
+            _lastDirection = chosenDirection;
 
             _timeUntilNextDirChange = Time.time + Time.fixedDeltaTime * frameGapPerMovement;
         }

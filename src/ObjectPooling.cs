@@ -16,7 +16,7 @@ public class ObjectPooling : MonoBehaviour
     static ObjectPooling Instance;
     static Dictionary<GameObject, List<GameObject>> pooledObjects;
 
-    // Instances are made while the scene loads, as making one resets the AI's target lists
+    // Instances are made while the scene loads, and more when all are in use
     void Awake()
     {
         Instance = this;

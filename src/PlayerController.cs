@@ -66,7 +66,7 @@ public class PlayerController : Character
 
                 {
                     Vector2 mouseMovement = Vector2.right * Input.GetAxisRaw("Mouse X") + Vector2.up * Input.GetAxisRaw("Mouse Y");
-                    cursor.anchoredPosition += mouseMovement * GameManager.Instance.mouseSensitivity * Time.deltaTime;
+                    cursor.anchoredPosition += mouseMovement * GameManager.Instance.mouseSensitivity;
                     Vector2 maximumAnchor = new Vector2(960, 540);
                     float clampedX = Mathf.Clamp(cursor.anchoredPosition.x, -maximumAnchor.x, maximumAnchor.x);
                     float clampedY = Mathf.Clamp(cursor.anchoredPosition.y, -maximumAnchor.y, maximumAnchor.y);

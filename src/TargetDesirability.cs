@@ -34,8 +34,14 @@ public class TargetDesirability : MonoBehaviour
 
     void Awake()
     {
-        interestTargets = new List<TargetDesirability>();
-        dangerTargets = new List<TargetDesirability>();
+        interestTargets ??= new List<TargetDesirability>();
+        dangerTargets ??= new List<TargetDesirability>();
+    }
+
+    void OnDestroy()
+    {
+        interestTargets.Remove(this);
+        dangerTargets.Remove(this);
     }
 
     void Start()

@@ -168,6 +168,7 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled = true;
+        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -318,6 +319,8 @@ namespace UnityEngine
                 objects.Remove(o);
                 foreach (Component c in o.components)
                 {
+                    if (c is MonoBehaviour b && b.awoken && !b.destroyed)
+                        Send(b, "OnDestroy");
                     c.destroyed = true;
                     (c as MonoBehaviour)?.coroutines.Clear();
                 }

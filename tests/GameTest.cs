@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +23,9 @@ public abstract class GameTest
     protected static PlayerController Player => PlayerController.Instance;
     protected static GameManager Manager => GameManager.Instance;
     protected static int Hearts => Player.hearts.Cast<Transform>().Count(h => h.gameObject.activeSelf);
+    // The interest targets that the AI weighs, those within its reach
+    protected static List<TargetDesirability> SeenBy(AiMovement ai) =>
+        (List<TargetDesirability>)typeof(AiMovement).GetField("_personalInterest", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ai);
     protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
     // Plays on until the condition holds, for at most that many seconds of game time

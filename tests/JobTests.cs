@@ -57,6 +57,7 @@ public class JobTests : GameTest
     public void Job04_TheSwordDeflectsAProjectileIntoTheEnemy()
     {
         var enemy = FightAlone<RangedEnemy>();
+        enemy.moveSpeed = 0; // a target standing still, that the aim need not lead
         Projectile projectile = null;
         Assert.True(Until(() => (projectile = Find<Projectile>()) != null && Vector2.Distance(projectile.transform.position, Player.transform.position) < 1.3f));
         AimAt(enemy.transform.position);
@@ -77,6 +78,12 @@ public class JobTests : GameTest
         Assert.Equal(start, (Vector2)enemy.transform.position);
         Run("hold D 0.4", "wait 1");
         Assert.True(Vector2.Distance(enemy.transform.position, Player.transform.position) < Vector2.Distance(start, Player.transform.position) - 1);
+        // A target that comes later is weighed, and no longer once it has gone
+        var shot = ObjectPooling.Spawn(Find<ObjectPooling>().pools[0].prefab, new Vector3(27, 3), Quaternion.identity).GetComponent<Projectile>();
+        shot.SetEnemiesWillAvoid();
+        Assert.True(Until(() => SeenBy(enemy.ai).Contains(shot.targetDesirability), 2));
+        ObjectPooling.Despawn(shot.gameObject);
+        Assert.True(Until(() => !SeenBy(enemy.ai).Contains(shot.targetDesirability), 2));
     }
 
     [Fact]
@@ -175,13 +182,16 @@ public class JobTests : GameTest
     [Fact]
     public void Job12_SettingsSetTheMixerInDecibelsAndTheMouseSpeed()
     {
-        Run("sfx 0.5", "music 0.1", "sensitivity 30", "play 0", "mouse 100 0");
+        Run("sfx 0.5", "music 0.1", "sensitivity 0.5", "play 0", "mouse 100 0");
         AudioMixer mixer = AudioManager.Instance.masterAudioMixer;
         mixer.GetFloat("Sound Effects Volume", out float sfx);
         mixer.GetFloat("Music Volume", out float music);
         Assert.Equal(-6.02f, sfx, 0.01f);
         Assert.Equal(-20f, music, 0.01f);
         Assert.Equal(50, Player.cursor.anchoredPosition.x, 0.01f);
+        Input.mouse = new Vector2(100, 0);
+        Engine.Frame(1 / 30f);
+        Assert.Equal(100, Player.cursor.anchoredPosition.x, 0.01f);
     }
 
     [Fact]
@@ -204,5 +214,8 @@ public class JobTests : GameTest
         Assert.Equal(150, TargetDesirability.dangerTargets.Count(t => t.transform.parent == walls));
         Run("hold A 1");
         Assert.InRange(Player.transform.position.x, 0.4f, 0.6f);
+        int dangers = TargetDesirability.dangerTargets.Count;
+        Run("press Escape", "exit", "play 0", "wait 0.1");
+        Assert.Equal(dangers, TargetDesirability.dangerTargets.Count);
     }
 }

@@ -7,19 +7,31 @@ public class RuleTests : GameTest
 {
     static object Call(object target, string method, params object[] arguments) =>
         target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, arguments);
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
     [Fact]
-    public void AiTakesTheLeastDangerousDirectionThenTheMostInteresting()
+    public void AiTakesTheLeastDangerousDirectionThenTheMostInterestingTurningOneStepAtATime()
     {
         EnterRoom(1);
         AiMovement ai = Find<MeleeEnemy>().ai;
+        Set(ai, "_lastDirection", 0);
+        Set(ai, "_timeUntilNextDirChange", 0f);
         var interest = new float[12];
         var danger = new float[12];
         interest[0] = 5;
         danger[0] = 1;
         interest[1] = 2;
         interest[2] = 1;
-        Assert.Equal(new Vector2(Mathf.Cos(Mathf.PI / 6), Mathf.Sin(Mathf.PI / 6)), (Vector2)Call(ai, "ChooseMovementFromMaps", interest, danger));
+        var towards1 = new Vector2(Mathf.Cos(Mathf.PI / 6), Mathf.Sin(Mathf.PI / 6));
+        Assert.Equal(towards1, (Vector2)Call(ai, "ChooseMovementFromMaps", interest, danger));
+        // Until the next change is due, the AI keeps the direction it last took
+        var towards11 = new float[12];
+        towards11[11] = 1;
+        Assert.Equal(towards1, (Vector2)Call(ai, "ChooseMovementFromMaps", towards11, new float[12]));
+        // Then it turns the short way, across direction 0
+        Set(ai, "_timeUntilNextDirChange", 0f);
+        Assert.Equal(Vector2.right, (Vector2)Call(ai, "ChooseMovementFromMaps", towards11, new float[12]));
         Assert.Equal(11, Call(ai, "ClampIndex", 0, -1));
         Assert.Equal(1, Call(ai, "ClampIndex", 11, 2));
     }
@@ -61,6 +73,7 @@ public class RuleTests : GameTest
         for (int i = 0; i < 5; i++)
             ObjectPooling.Spawn(prefab, new Vector3(10, 0), Quaternion.identity);
         Assert.Equal(6, Find<ObjectPooling>().transform.childCount);
+        Assert.Contains(Find<WallManager>().transform.GetChild(0).GetComponent<TargetDesirability>(), TargetDesirability.dangerTargets);
         Run("wait 1");
         Assert.False(first.activeSelf);
         Assert.Same(first, ObjectPooling.Spawn(prefab, new Vector3(5, 0), Quaternion.identity));
