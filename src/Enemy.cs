@@ -127,9 +127,9 @@ public class Enemy : Character
     protected bool LineOfSight()
     {
         Vector2 toPlayer = PlayerController.Instance.transform.position - transform.position;
-        float sqrDistance = toPlayer.magnitude;
+        float distance = toPlayer.magnitude;
         toPlayer.Normalize();
-        return !Physics2D.Raycast(transform.position, toPlayer, sqrDistance, wallMask);
+        return !Physics2D.Raycast(transform.position, toPlayer, distance, wallMask);
     }
 
     public override void TakeDamage(int amount, Vector2 impactDirection, float knockbackAmount)

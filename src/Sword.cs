@@ -16,8 +16,8 @@ public class Sword : MeleeWeapon
         Collider2D[] colliders = Physics2D.OverlapCircleAll(owner.transform.position, attackRadius, hitMask);
         foreach (Collider2D c in colliders)
         {
-            Vector2 dirTargetToOwner = (c.transform.position - owner.transform.position).normalized;
-            if (Vector2.Angle(owner.lookDirection, dirTargetToOwner) < attackAngle / 2)
+            Vector2 dirOwnerToTarget = (c.transform.position - owner.transform.position).normalized;
+            if (Vector2.Angle(owner.lookDirection, dirOwnerToTarget) < attackAngle / 2)
             {
                 if (c.TryGetComponent(out Projectile p))
                 {
