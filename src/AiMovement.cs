@@ -314,7 +314,7 @@ public class AiMovement: MonoBehaviour
             }
             else
             {
-                _maxDirectionShift = 12;
+                _maxDirectionShift = directionsConsidered;
             }
         }
 

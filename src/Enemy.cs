@@ -69,15 +69,15 @@ public class Enemy : Character
                 {
                     aiMvmt = ai.GetAiMovement(rigidbody.position, false);
                 }
-                else if ((aiUniqueness) == movementSkips)
+                else if (aiUniqueness == movementSkips)
                 {
                     aiMvmt = ai.GetAiMovement(rigidbody.position, true);
                 }
-                else if ((aiUniqueness) % 5 == (movementSkips + 1) % 5)
+                else if (aiUniqueness % 5 == (movementSkips + 1) % 5)
                 {
                     aiMvmt = ai.GetAiMovement(rigidbody.position, true);
                 }
-                else if ((aiUniqueness) % 5 == (movementSkips + 2) % 5)
+                else if (aiUniqueness % 5 == (movementSkips + 2) % 5)
                 {
                     aiMvmt = ai.GetAiMovement(rigidbody.position, true);
                 }
