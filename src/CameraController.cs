@@ -36,12 +36,12 @@ public class CameraController : MonoBehaviour
 
     void DoCameraShake()
     {
-        var tempTrauma = Mathf.Pow(trauma, 2);
+        var shake = Mathf.Pow(trauma, 2);
 
         // Shake Values
-        var cameraShakeAngle = maxRotationalShake * tempTrauma * (Mathf.PerlinNoise(shakeSeed, Time.unscaledTime * shakeSpeed) * 2 - 1);
-        var cameraShakeX = maxXShake * tempTrauma * (Mathf.PerlinNoise(shakeSeed + 1, Time.unscaledTime * shakeSpeed) * 2 - 1);
-        var cameraShakeY = maxYShake * tempTrauma * (Mathf.PerlinNoise(shakeSeed + 2, Time.unscaledTime * shakeSpeed) * 2 - 1);
+        var cameraShakeAngle = maxRotationalShake * shake * (Mathf.PerlinNoise(shakeSeed, Time.unscaledTime * shakeSpeed) * 2 - 1);
+        var cameraShakeX = maxXShake * shake * (Mathf.PerlinNoise(shakeSeed + 1, Time.unscaledTime * shakeSpeed) * 2 - 1);
+        var cameraShakeY = maxYShake * shake * (Mathf.PerlinNoise(shakeSeed + 2, Time.unscaledTime * shakeSpeed) * 2 - 1);
 
         transform.localPosition = new Vector2(cameraShakeX, cameraShakeY);
         transform.localEulerAngles = new Vector3(0, 0, cameraShakeAngle);
